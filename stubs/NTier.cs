@@ -56,12 +56,10 @@ namespace GeneXus.Data.NTier
 
       public CursorDef( string name, string sql, GxErrorMask errorMask, Object[] parms )
       {
-         Name = name;
          Sql = sql;
          Parms = parms;
       }
 
-      public string Name { get; }
       public string Sql { get; }
       /// <summary>{ "@Name", SqlDbType, length, decimals } for each parameter, in order.</summary>
       public Object[] Parms { get; }
