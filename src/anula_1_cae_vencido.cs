@@ -99,11 +99,11 @@ namespace GeneXus.Programs {
          // The copy runs on a thread pool thread with its own context. Exceptions there are logged
          // to the event log before being rethrown.
          System.Threading.ThreadPool.QueueUserWorkItem( new System.Threading.WaitCallback( executePrivateCatch ),objanula_1_cae_vencido);
-         aP0_EmpresaId=this.A1EmpresaId;
-         aP1_CAERucE=this.A141CAERucE;
-         aP2_CAETCFE=this.A142CAETCFE;
-         aP3_CAESerie=this.A143CAESerie;
-         aP4_CAEDNro=this.A144CAEDNro;
+         aP0_EmpresaId=objanula_1_cae_vencido.A1EmpresaId;
+         aP1_CAERucE=objanula_1_cae_vencido.A141CAERucE;
+         aP2_CAETCFE=objanula_1_cae_vencido.A142CAETCFE;
+         aP3_CAESerie=objanula_1_cae_vencido.A143CAESerie;
+         aP4_CAEDNro=objanula_1_cae_vencido.A144CAEDNro;
       }
 
       private void executePrivateCatch( object stateInfo )

@@ -175,6 +175,7 @@ public class AnnulmentTests
 
       new anula_1_cae_vencido(context).executeSubmit(ref empresaId, ref caeRucE, ref caeTcfe, ref caeSerie, ref caeDNro);
 
+      Assert.Equal((EmpresaId, CAERucE, CAETCFE, CAESerie, 1), (empresaId, caeRucE, caeTcfe, caeSerie, caeDNro));
       DateTime deadline = DateTime.Now.AddSeconds(5);
       while ( LastUsed(callers, 1) != 50 && DateTime.Now < deadline )
       {
