@@ -22,7 +22,6 @@ namespace GeneXus.Application
       private static readonly Dictionary<string, string> messages = new Dictionary<string, string> {
          { "GXM_noupdate", "The database refused the record: it was not saved." } };
       internal readonly Dictionary<string, IGxDataStore> DataStores = new Dictionary<string, IGxDataStore>(StringComparer.OrdinalIgnoreCase);
-      private string theme;
 
       public short Gx_err { get; set; }
 
@@ -31,9 +30,11 @@ namespace GeneXus.Application
          return DataStores[name];
       }
 
+      /// <summary>
+      /// Themes style screens, and a procedure has none.
+      /// </summary>
       public void SetDefaultTheme( string theme )
       {
-         this.theme = theme;
       }
 
       /// <summary>
