@@ -139,17 +139,17 @@ namespace GeneXus.Programs {
                // and highest 50, numbers 41 to 50 are inserted (10 rows) and the batch ends with
                // last used 50. If last used already equals the highest number, nothing is
                // inserted.
-               AV8CAEUAS = (int)(A149CAEUAS+1);
+               AV8CAEUAS = A149CAEUAS+1;
                // This is safe to set before the loop because the loop bound reads the highest
                // number, not this field.
                A149CAEUAS = A145CAEHNro;
-               AV9i = (int)(AV8CAEUAS);
+               AV9i = AV8CAEUAS;
                while ( AV9i <= A145CAEHNro )
                {
                   // Every annulled number is dated with the server's current date, not the batch's
                   // expiry date.
                   A151CAEUtilizadoFecha = DateTimeUtil.ServerDate( context, "DEFAULT");
-                  A152CAEUtilizadoNro = (int)(AV9i);
+                  A152CAEUtilizadoNro = AV9i;
                   A153CAEUtilizadoEstado = "A";
                   // With the null flag false, the synced column is stored as false, not NULL (see
                   // the parameter setter for cursor 1).
@@ -166,14 +166,14 @@ namespace GeneXus.Programs {
                   if ( (pr_default.getStatus(1) == 1) )
                   {
                      context.Gx_err = 1;
-                     Gx_emsg = (string)(context.GetMessage( "GXM_noupdate", ""));
+                     Gx_emsg = context.GetMessage( "GXM_noupdate", "");
                   }
                   else
                   {
                      context.Gx_err = 0;
                      Gx_emsg = "";
                   }
-                  AV9i = (int)(AV9i+1);
+                  AV9i = AV9i+1;
                }
             }
             /* Using cursor P009E4 */
