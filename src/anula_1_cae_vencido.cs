@@ -207,7 +207,6 @@ namespace GeneXus.Programs {
 
       public override void initialize( )
       {
-         scmdbuf = "";
          P009E2_A1EmpresaId = new long[1] ;
          P009E2_A141CAERucE = new long[1] ;
          P009E2_A142CAETCFE = new short[1] ;
@@ -240,11 +239,9 @@ namespace GeneXus.Programs {
       private int A145CAEHNro ;
       private int AV8CAEUAS ;
       private int AV9i ;
-      private int GX_INS39 ;
       private int A152CAEUtilizadoNro ;
       private long A1EmpresaId ;
       private long A141CAERucE ;
-      private string scmdbuf ;
       private string Gx_emsg ;
       private DateTime A148CAEFVD ;
       private DateTime A151CAEUtilizadoFecha ;
@@ -254,10 +251,6 @@ namespace GeneXus.Programs {
       private string A153CAEUtilizadoEstado ;
       private IGxDataStore dsDefault ;
       private int aP4_CAEDNro ;
-      private long aP0_EmpresaId ;
-      private long aP1_CAERucE ;
-      private short aP2_CAETCFE ;
-      private string aP3_CAESerie ;
       private IDataStoreProvider pr_default ;
       private long[] P009E2_A1EmpresaId ;
       private long[] P009E2_A141CAERucE ;
