@@ -182,7 +182,7 @@ namespace GeneXus.Programs {
             dsDefault.SmartCacheProvider.SetUpdated("CAES");
             // The select matches the batch's full key, so there is at most one row. The loop exits
             // after handling it.
-            if (true) break;
+            break;
          }
          pr_default.close(0);
          this.cleanup();
